@@ -136,11 +136,10 @@ namespace DrateTec
                 if (mms._parms._online && mms._parms._sts == 0)
                 {
                     int mc = 0;
-                    // The sleep grows by 100 ms each pass (100, 200, ... up to 2400 ms), so one
-                    // session can block about 30 seconds in total, not 3.
+                    // Waits in steps of 100 ms, so one session blocks about 3 seconds at most.
                     while (mms._parms._url == null && mc < 3000)
                     {
-                        mc += 100; System.Threading.Thread.Sleep(mc);
+                        mc += 100; System.Threading.Thread.Sleep(100);
                     }
                 }
 

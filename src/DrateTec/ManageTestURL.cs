@@ -19,6 +19,7 @@ namespace DrateTec
         private static       GCHandle                   _gcHandle;
         private static       MMSession                  _session        = null;
         private static       MM_STATUS_CBKFN            _statusCallBack;                    // Must be static for persistence
+        private static       MM_DATA_CBKFN              _dataCallBack;                      // Must be static for persistence
         private static       long                       _secondCounter  = 0;                // DataCallbackFN time stamp one second counter
         private static       double                     _videoDuration  = 0.0;
         private static       uint                       _videoWidth     = 0;
@@ -35,9 +36,10 @@ namespace DrateTec
         /// </summary>
         public ManageTestURL()
         {
-            // The delegate is kept in a static field so it is not garbage collected while native
-            // code still holds it as the status callback.
+            // The delegates are kept in static fields so they are not garbage collected while
+            // native code still holds them as the status and data callbacks.
             _statusCallBack = StatusCallbackFN;
+            _dataCallBack = DataCallbackFN;
         }
 
         /// <summary>
@@ -72,6 +74,8 @@ namespace DrateTec
                     _session._Parms.Window.WindowParms.BorderAndTitleBar = true;
                     _session._Parms.Open.OpenParms.PStatusCBKFN = _statusCallBack;
                     _session._Parms.Open.OpenParms.PStatusUserData = GCHandle.ToIntPtr(_gcHandle);
+                    _session._Parms.Open.OpenParms.PDataCBKFN = _dataCallBack;
+                    _session._Parms.Open.OpenParms.PDataUserData = GCHandle.ToIntPtr(_gcHandle);
 
                     return _session.Open(CONTEXT.INTERNAL, MM_INPUT_TYPE.MM_STREAM);
                 }

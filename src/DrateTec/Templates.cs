@@ -47,6 +47,8 @@ namespace DrateTec
         /// </summary>
         public static void Save(string urlTag, ServerParms parms)
         {
+            // Saves run on their own tasks; Mono's registry loses a key that two threads hold open.
+            lock (MMRegistry._keyLock)
             try
             {
                 Template template = new Template();
@@ -89,6 +91,7 @@ namespace DrateTec
         /// </summary>
         public static void Open(string urlTag, ref ServerParms parms)
         {
+            lock (MMRegistry._keyLock)
             try
             {
                 RegistryKey subKey = MMRegistry.OpenBBSubKey("DrateTec");

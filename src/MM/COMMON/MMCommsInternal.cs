@@ -380,9 +380,7 @@ namespace MM.COMMON
             {
                 string msg = "";
 
-                // The session value is left at 0, so every log line shows session 0x0 rather than
-                // hSession.
-                long longSession = 0;
+                long longSession = hSession.ToInt64();
 
                 // Success status messages
                 if ((status & 0x14000000) == 0x14000000 || (status & 0x24000000) == 0x24000000)

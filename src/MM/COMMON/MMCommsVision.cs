@@ -348,11 +348,9 @@ namespace MM.COMMON
 
                 if (GetSourceWidthAndHeight(parms.Open.URLSecondary, ref swidth, ref sheight))
                 {
-                    // Each edge becomes a fraction equal to v/10000 + v/100, capped at 1.0. For
-                    // example, Top = 25 gives 0.0025 + 0.25 = 0.2525. With a 1080-line source this
-                    // gives (int)(0.2525 * 1080.5) = 272.
-                    perc = (double)parms.Zoom.ZoomParms.Top / 10000.0;
-                    perc += (double)parms.Zoom.ZoomParms.Top / 100.0;
+                    // Each edge becomes the fraction v/100, capped at 1.0. For example, Top = 25
+                    // gives 0.25. With a 1080-line source this gives (int)(0.25 * 1080.5) = 270.
+                    perc = (double)parms.Zoom.ZoomParms.Top / 100.0;
                     // The cap keeps every pixel edge within the source frame.
                     if (perc > 1.0) perc = 1.0;
 
@@ -360,20 +358,17 @@ namespace MM.COMMON
                     // the result.
                     int src_top = (int)(perc * (double)((double)sheight + 0.5));
 
-                    perc = (double)parms.Zoom.ZoomParms.Left / 10000.0;
-                    perc += (double)parms.Zoom.ZoomParms.Left / 100.0;
+                    perc = (double)parms.Zoom.ZoomParms.Left / 100.0;
                     if (perc > 1.0) perc = 1.0;
                     int src_left = (int)(perc * (double)((double)swidth + 0.5)); ;
 
 
-                    perc = (double)parms.Zoom.ZoomParms.Bottom / 10000.0;
-                    perc += (double)parms.Zoom.ZoomParms.Bottom / 100.0;
+                    perc = (double)parms.Zoom.ZoomParms.Bottom / 100.0;
                     if (perc > 1.0) perc = 1.0;
                     int src_bottom = (int)(perc * (double)((double)sheight + 0.5));
 
 
-                    perc = (double)parms.Zoom.ZoomParms.Right / 10000.0;
-                    perc += (double)parms.Zoom.ZoomParms.Right / 100.0;
+                    perc = (double)parms.Zoom.ZoomParms.Right / 100.0;
                     if (perc > 1.0) perc = 1.0;
                     int src_right = (int) (perc * (double)((double)swidth + 0.5));
 
@@ -437,6 +432,45 @@ namespace MM.COMMON
             bool result = false;
             try
             {
+                // The device is found by its friendly name among the video capture devices; the
+                // first of its pins that reports a video format gives the size.
+                MMDirectShow.ICreateDevEnum devEnum = (MMDirectShow.ICreateDevEnum)Activator.CreateInstance(
+                    Type.GetTypeFromCLSID(MMDirectShow.CLSID_SystemDeviceEnum));
+                Guid category = MMDirectShow.CLSID_VideoInputDeviceCategory;
+                System.Runtime.InteropServices.ComTypes.IEnumMoniker monikers;
+                if (devEnum.CreateClassEnumerator(ref category, out monikers, 0) != 0 || monikers == null) return false;
+
+                System.Runtime.InteropServices.ComTypes.IMoniker[] moniker = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
+                while (!result && monikers.Next(1, moniker, IntPtr.Zero) == 0)
+                {
+                    Guid bagId = typeof(MMDirectShow.IPropertyBag).GUID;
+                    object bag, name, filter;
+                    moniker[0].BindToStorage(null, null, ref bagId, out bag);
+                    ((MMDirectShow.IPropertyBag)bag).Read("FriendlyName", out name, IntPtr.Zero);
+                    if ((name as String) != devName) continue;
+
+                    Guid filterId = typeof(MMDirectShow.IBaseFilter).GUID;
+                    moniker[0].BindToObject(null, null, ref filterId, out filter);
+                    MMDirectShow.IEnumPins pins;
+                    ((MMDirectShow.IBaseFilter)filter).EnumPins(out pins);
+                    object[] pin = new object[1];
+                    while (!result && pins.Next(1, pin, IntPtr.Zero) == 0)
+                    {
+                        MMDirectShow.IAMStreamConfig config = pin[0] as MMDirectShow.IAMStreamConfig;
+                        if (config == null || config.GetFormat(out addr) != 0) continue;
+
+                        MMDirectShow.AM_MEDIA_TYPE mediaType = (MMDirectShow.AM_MEDIA_TYPE)Marshal.PtrToStructure(addr, typeof(MMDirectShow.AM_MEDIA_TYPE));
+                        if (mediaType.formattype == MMDirectShow.FORMAT_VideoInfo && mediaType.pbFormat != IntPtr.Zero)
+                        {
+                            width = Marshal.ReadInt32(mediaType.pbFormat, MMDirectShow.VIDEOINFO_WIDTH_OFFSET);
+                            height = Math.Abs(Marshal.ReadInt32(mediaType.pbFormat, MMDirectShow.VIDEOINFO_HEIGHT_OFFSET));
+                            result = true;
+                        }
+                        if (mediaType.pbFormat != IntPtr.Zero) Marshal.FreeCoTaskMem(mediaType.pbFormat);
+                        Marshal.FreeCoTaskMem(addr);
+                        addr = IntPtr.Zero;
+                    }
+                }
             }
             catch (Exception)
             {
