@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DrateTec;
@@ -46,6 +47,16 @@ namespace MultiMedia.Enc.Tests
                         }
                         finally { late.Kill(); }
                     }
+
+                    // Once stopped, the encoder's watchdog re-opens nothing for a new window.
+                    MMServerSession stopped = Session("Application-2");
+                    mmMethodsEnc.Stop();
+                    using (Process again = ShowWindow("mm-late"))
+                    {
+                        Thread.Sleep(12000);
+                        again.Kill();
+                    }
+                    Assert.False(stopped._parms._online);
                 }
                 finally { early.Kill(); }
             }

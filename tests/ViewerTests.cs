@@ -90,6 +90,7 @@ namespace MultiMedia.Enc.Tests
                 Until(() => log.ToString().Contains("ERROR - Session 0x0 Status 0x11000007 - Error: no stream at rtsp://127.0.0.1:554/nothing"));
                 Assert.DoesNotContain("INFO - Session 0x0 ", log.ToString());
 
+                Until(() => Application.OpenForms.OfType<WindowParent>().Count(w => w.Visible) == 2);
                 foreach (WindowParent window in Application.OpenForms.OfType<WindowParent>().ToList())
                     window.Invoke(new MethodInvoker(window.Close));
                 Until(() => known._SessionState == STATE.STOPPED && unknown._SessionState == STATE.STOPPED);

@@ -243,6 +243,8 @@ namespace DrateTec
         /// </summary>  
         public void Close()
         {
+            // A closed encoder's watchdog must not re-open its sessions.
+            _streamingWatchDog.Enabled = false;
             foreach (var svrSession in (List<MultiMedia.Enc.MM_SERVER_SESSION>)_sessionList)
             {
                 MMServerSession mmServerSession = (MMServerSession)svrSession.HSession;
