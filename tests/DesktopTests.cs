@@ -43,20 +43,21 @@ namespace MultiMedia.Enc.Tests
                         {
                             IntPtr hWnd = Window("mm-late");
                             Until(() => Session("Application-2")._parms._open.OpenParms.HWnd == hWnd, 15000);
-                            Assert.True(Session("Application-2")._parms._online);
+                            MMServerSession bound = Session("Application-2");
+                            Assert.True(bound._parms._online);
+
+                            // Once stopped, the encoder's watchdog re-opens nothing for another
+                            // window of that title.
+                            mmMethodsEnc.Stop();
+                            using (Process again = Process.Start("xmessage", "-title mm-late again"))
+                            {
+                                Thread.Sleep(12000);
+                                again.Kill();
+                            }
+                            Assert.False(bound._parms._online);
                         }
                         finally { late.Kill(); }
                     }
-
-                    // Once stopped, the encoder's watchdog re-opens nothing for a new window.
-                    MMServerSession stopped = Session("Application-2");
-                    mmMethodsEnc.Stop();
-                    using (Process again = ShowWindow("mm-late"))
-                    {
-                        Thread.Sleep(12000);
-                        again.Kill();
-                    }
-                    Assert.False(stopped._parms._online);
                 }
                 finally { early.Kill(); }
             }
