@@ -155,9 +155,9 @@ namespace DrateTec
 
         /// <summary>
         /// One flag serialises the dialogs and the watchdog tick: while a dialog is open the
-        /// watchdog skips its work, and the reverse.
+        /// watchdog skips its work, and the reverse. It is taken in one atomic step.
         /// </summary>
-        private bool  _dialogueLock = false;
+        private int   _dialogueLock = 0;
 
         /// <summary>
         /// show about dialog (location modal from and kill switch)
@@ -167,8 +167,7 @@ namespace DrateTec
             Boolean restart = false;
             // A second dialog request made while one is open returns false immediately rather than
             // waiting.
-            if (_dialogueLock) return restart;
-            _dialogueLock = true;
+            if (System.Threading.Interlocked.CompareExchange(ref _dialogueLock, 1, 0) != 0) return restart;
 
             About about = new About();
             // Passing -1 for either coordinate keeps the form's default start position.
@@ -179,8 +178,9 @@ namespace DrateTec
             }
             var result = about.ShowDialog();
             if (about.restartOnExit) restart = true;
+            about.Dispose();
 
-            _dialogueLock = false;
+            _dialogueLock = 0;
             return restart;
         }
 
@@ -190,8 +190,7 @@ namespace DrateTec
         public Boolean ShowSettings(MMServerSession svrSession, int left, int top)
         {
             Boolean restart = false;
-            if (_dialogueLock) return restart;
-            _dialogueLock = true;
+            if (System.Threading.Interlocked.CompareExchange(ref _dialogueLock, 1, 0) != 0) return restart;
 
             Settings settings = new Settings(svrSession);
             if (left != -1 && top != -1)
@@ -201,8 +200,9 @@ namespace DrateTec
             }
             settings.ShowDialog();
             if (settings.restartedBeforeExit) restart = true;
+            settings.Dispose();
 
-            _dialogueLock = false;
+            _dialogueLock = 0;
             return restart;
         }
 
@@ -243,8 +243,9 @@ namespace DrateTec
         /// </summary>  
         public void Close()
         {
-            // A closed encoder's watchdog must not re-open its sessions.
-            _streamingWatchDog.Enabled = false;
+            // A closed encoder's watchdog must not re-open its sessions: once disposed, a tick
+            // that is running cannot enable it again.
+            _streamingWatchDog.Dispose();
             foreach (var svrSession in (List<MultiMedia.Enc.MM_SERVER_SESSION>)_sessionList)
             {
                 MMServerSession mmServerSession = (MMServerSession)svrSession.HSession;
@@ -265,8 +266,7 @@ namespace DrateTec
         {
             // The tick is skipped while a dialog holds the lock, and the timer is stopped so ticks
             // cannot overlap during a slow re-open.
-            if (_dialogueLock) return;
-            _dialogueLock = true;
+            if (System.Threading.Interlocked.CompareExchange(ref _dialogueLock, 1, 0) != 0) return;
             _streamingWatchDog.Enabled = false;
 
             // Both lists are fetched lazily, at most once per tick, and only if a session of that
@@ -329,7 +329,7 @@ namespace DrateTec
 
             // The timer restarts only after the whole pass has finished.
             _streamingWatchDog.Enabled = true;
-            _dialogueLock = false;
+            _dialogueLock = 0;
         }
 
         #region workers

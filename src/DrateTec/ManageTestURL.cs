@@ -58,7 +58,8 @@ namespace DrateTec
                 // place.
                 if (_session is null || _session._SessionState == STATE.STOPPED || _session.Alive() == IntPtr.Zero)
                 {
-                    // The old pinned handle is not freed here.
+                    // The old pinned handle is freed; its session has stopped or lost its window.
+                    if (_gcHandle.IsAllocated) _gcHandle.Free();
                     _session = null;
                     _session = new MMSession(1);
                     // The pinned handle is passed to native code as the status user data so the
@@ -178,9 +179,9 @@ namespace DrateTec
                     txt = string.Format("INFO - Session 0x{0:X} Status 0x{1:X} - {2}", hSession, status, message);
                     // The session's own parameters tell whether the window has a border and title
                     // bar. Without them the window is neither resized nor retitled.
-                    if (status == 0x1400000B && _session._Parms.Window.WindowParms.BorderAndTitleBar)
+                    if (status == 0x1400000B && session._Parms.Window.WindowParms.BorderAndTitleBar)
                     {
-                        var title = $"{_session._Parms.Open.URL}";
+                        var title = $"{session._Parms.Open.URL}";
                         GetVideoParms(message);
                         // Width and height keep their previous values when the message lacks them.
                         // A zero value skips resizing.
@@ -201,15 +202,16 @@ namespace DrateTec
                                     int y = (winRect.Bottom - winRect.Top - clientRect.Bottom) - x;
                                     session._Parms.Window.WindowParms.Placement.Top = winRect.Top;
                                     session._Parms.Window.WindowParms.Placement.Left = winRect.Left;
-                                    // Right and Bottom are set to the video size plus the frame
-                                    // sizes, so the client area matches the video.
-                                    session._Parms.Window.WindowParms.Placement.Right = (int)_videoWidth + x;
-                                    session._Parms.Window.WindowParms.Placement.Bottom = (int)_videoHeight + y;
+                                    // Right and Bottom, the window's width and height, are set to
+                                    // the video size plus both side borders, and plus the title bar
+                                    // and both borders, so the client area matches the video.
+                                    session._Parms.Window.WindowParms.Placement.Right = (int)_videoWidth + 2 * x;
+                                    session._Parms.Window.WindowParms.Placement.Bottom = (int)_videoHeight + y + x;
                                     session.UpdateWindow();
                                 }
                             }
                         }
-                        _session.SetWindowTitleText(title);
+                        session.SetWindowTitleText(title);
                     } 
                     else if (status == 0x14000011)
                     {

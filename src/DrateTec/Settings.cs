@@ -250,6 +250,7 @@ namespace DrateTec
 						this.checkBoxAdmin.Checked = false;
 						this.checkBoxAdmin.CheckedChanged += this.checkBoxAdmin_CheckedChanged;
 					}
+					credentials.Dispose();
 				}
 			}
 			else
@@ -273,6 +274,7 @@ namespace DrateTec
 			Encoder encoder = new Encoder(this._session);
 			if (encoder.ShowDialog(this) == DialogResult.OK)
 				this._encoderChange = true;
+			encoder.Dispose();
 		}
 		private void TestURLbutton_Click(object sender, EventArgs e)
 		{
@@ -295,6 +297,7 @@ namespace DrateTec
 				this._session.AddSessionText(this._session._parms._overlay.OverlayText, this._session._parms._overlay.OverlayParams.Position,
 					this._session._parms._overlay.OverlayParams.TextColor);
 			}
+			overlaytxt.Dispose();
 
 		}
 
@@ -302,6 +305,8 @@ namespace DrateTec
 		{
 			if( disposing )
 			{
+				// The status timer ends with the dialog.
+				this._watchDog.Dispose();
 				if(components != null)
 				{
 					components.Dispose();

@@ -94,7 +94,8 @@ namespace DrateTec
             lock (MMRegistry._keyLock)
             try
             {
-                RegistryKey subKey = MMRegistry.OpenBBSubKey("DrateTec");
+                // The key is closed on every path, also when the tag has no template.
+                using (RegistryKey subKey = MMRegistry.OpenBBSubKey("DrateTec"))
                 if (subKey != null)
                 {
                     // This instance is replaced by the deserialised one on the next line.
