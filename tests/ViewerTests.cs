@@ -19,6 +19,13 @@ namespace MultiMedia.Enc.Tests
             return (MMSession)typeof(ManageTestURL).GetField("_session", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
+        private static string ProcessArguments(string procFolder)
+        {
+            try { return File.ReadAllText(Path.Combine(procFolder, "cmdline")); }
+            catch (IOException) { return ""; }
+            catch (UnauthorizedAccessException) { return ""; }
+        }
+
         private static StringWriter CaptureLog()
         {
             StringWriter log = new StringWriter();
@@ -124,13 +131,19 @@ namespace MultiMedia.Enc.Tests
         [Fact]
         public void AnExternalSessionStartsTheDecodeClientWithItsCommandLine()
         {
+            // The client is found in the program's folder, whatever the working folder.
+            Environment.CurrentDirectory = Path.GetTempPath();
             MMSession session = new MMSession(1);
             session._Parms.Open.URL = "rtsp://127.0.0.1:554/display1";
-            session._Parms.Open.UserName = "user";
+            session._Parms.Open.UserName = "the user";
+            session._Parms.Open.PassWord = "pass word";
             Assert.Equal(mmStatus.SUCCESS, session.Open(CONTEXT.EXTERNAL, MM_INPUT_TYPE.MM_STREAM));
 
-            string title = "app_decode_client " + MMCommsExternal.ParmsToCmdlne(session._Parms, true) + " -user=user -reserved=0";
+            string title = "app_decode_client " + MMCommsExternal.ParmsToCmdlne(session._Parms, true) + " -user=the user -pass=pass word -reserved=0";
             Until(() => Window(title));
+            // The stand-in shows one argument a line: each credential is one argument.
+            string shown = Until(() => Directory.GetDirectories("/proc").Select(ProcessArguments).FirstOrDefault(a => a.StartsWith("xmessage\0-title\0" + title + "\0")));
+            Assert.EndsWith("\n-user=the user\n-pass=pass word\n-reserved=0\0", shown);
             session.Close();
             Until(() => Window(title) == IntPtr.Zero);
         }

@@ -26,7 +26,8 @@ namespace MM.COMMON
         {
             MultiMedia.mmStatus sts = MultiMedia.mmStatus.mmStsOk;
 
-            // A new process wrapper replaces any earlier one without releasing it first.
+            // A new process wrapper replaces any earlier one, which is released first.
+            Release();
             _process = new MMProcess(true, ProcessWindowStyle.Normal, true);
 
             //resource monitor takes its placement as arguments

@@ -18,7 +18,7 @@ namespace MM.COMMON
         private MMProcess _webView = null;
         private String _url = null;
         /// <summary>
-        /// The helper executable is looked up in the current directory, not the assembly directory.
+        /// The helper executable is looked up in the program's folder.
         /// </summary>
         private static String _externalExecName = "app_web_view";
         private Object _openLock = new Object();
@@ -57,7 +57,7 @@ namespace MM.COMMON
                 if (!String.IsNullOrEmpty(parms.Open.UserName) && !String.IsNullOrEmpty(parms.Open.PassWord))
                     cmdWebView += String.Format(" {0} {1}", (object)parms.Open.UserName, (object)parms.Open.PassWord);
    
-                if (!_webView.Load(cmdWebView, Path.Combine(Environment.CurrentDirectory, _externalExecName), false))
+                if (!_webView.Load(cmdWebView, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _externalExecName), false))
                     _webView = null;
             }
 

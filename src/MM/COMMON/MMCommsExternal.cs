@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 using MM.SDK;
 using MultiMedia;
@@ -43,7 +44,8 @@ namespace MM.COMMON
             mmStatus status = mmStatus.SUCCESS;
 
             // A new process object is created on every Open; an earlier one held in _process is
-            // replaced without being released here.
+            // released first.
+            Release();
             _process = new MMProcess(
                 false,
                 ProcessWindowStyle.Normal,
@@ -55,22 +57,21 @@ namespace MM.COMMON
             string cmdline = ParmsToCmdlne(parms, true);
 
             if (!string.IsNullOrEmpty(parms.Open.UserName))
-                cmdline += " -user=" + parms.Open.UserName;
+                cmdline += " -user=" + QuoteArgument(parms.Open.UserName);
 
             if (!string.IsNullOrEmpty(parms.Open.PassWord))
-                cmdline += " -pass=" + parms.Open.PassWord;
+                cmdline += " -pass=" + QuoteArgument(parms.Open.PassWord);
 
             // The reserved switch is added only when the value differs from 1, so a value of 1
             // never shows up on the command line.
             if (parms.Open.Reserved != 1)
                 cmdline += " -reserved=" + parms.Open.Reserved;
 
-            // The client executable is resolved against the current working directory rather than
-            // the assembly's folder, so a changed working directory changes which file is
-            // launched.
+            // The client executable is resolved against the program's folder, whatever the current
+            // working directory.
             if (!_process.Load(
                 cmdline,
-                Path.Combine(Environment.CurrentDirectory, _externalExecName),
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _externalExecName),
                 false
                 ))
             {
@@ -122,11 +123,10 @@ namespace MM.COMMON
                 // receiver must copy what it needs before returning.
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint)MMMessageBase.EC_MM_REQ_OPEN_SEGMENT_AND_PLAY, cpData, cpDataLen + strLen);
             }
-            catch { }
+            catch { return mmStatus.ERROR_UNEXPECTED; }
             finally
             {
-                // Any failure while packing or sending is swallowed, and Play still returns
-                // SUCCESS.
+                // A failure while packing or sending is reported as ERROR_UNEXPECTED.
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
             }
 
@@ -237,7 +237,7 @@ namespace MM.COMMON
                 MMInterop.StringArrayToPtr(strPtr, new string[] { parms.Open.URL, parms.Open.UserName, parms.Open.PassWord });
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint) MMMessageBase.EC_MM_REQ_UPDATE_OPEN, cpData, cpDataLen + strLen);
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -257,7 +257,7 @@ namespace MM.COMMON
                 Marshal.StructureToPtr(parms.Dewarp.DewarpParms, cpData, false);
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint) MMMessageBase.EC_MM_REQ_UPDATE_DEWARP, cpData, Marshal.SizeOf(typeof(MM_CLIENT_DEWARP)));
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -289,7 +289,7 @@ namespace MM.COMMON
                 Marshal.StructureToPtr(parms.Source.SourceParms, cpData, false);
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint) MMMessageBase.EC_MM_REQ_UPDATE_SOURCE, cpData, Marshal.SizeOf(typeof(MM_CLIENT_SOURCE)));
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -341,6 +341,15 @@ namespace MM.COMMON
             _process.AddProcessExitEvent(handler);
 
             return mmStatus.SUCCESS;
+        }
+
+        /// <summary>
+        /// A value as one quoted argument, so spaces or quotes in it cannot split it or add a
+        /// switch: backslashes before a quote are doubled and the quote is escaped.
+        /// </summary>
+        private static string QuoteArgument(string value)
+        {
+            return "\"" + Regex.Replace(Regex.Replace(value, "(\\\\*)\"", "$1$1\\\""), "(\\\\+)$", "$1$1") + "\"";
         }
 
         /// <summary>

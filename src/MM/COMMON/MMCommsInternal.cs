@@ -139,7 +139,7 @@ namespace MM.COMMON
                 MMInterop.StringArrayToPtr(strPtr, new string[] { parms.Play.StartTime, parms.Play.EndTime });
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint)MMMessageBase.EC_MM_REQ_OPEN_SEGMENT_AND_PLAY, cpData, cpDataLen + strLen);
             }
-            catch { }
+            catch { return mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -244,7 +244,7 @@ namespace MM.COMMON
                 MMInterop.StringArrayToPtr(strPtr, new string[] { parms.Open.URL, parms.Open.UserName, parms.Open.PassWord });
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint)MMMessageBase.EC_MM_REQ_UPDATE_OPEN, cpData, cpDataLen + strLen);
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -264,7 +264,7 @@ namespace MM.COMMON
                 Marshal.StructureToPtr(parms.Dewarp.DewarpParms, cpData, false);
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint) MMMessageBase.EC_MM_REQ_UPDATE_DEWARP, cpData, Marshal.SizeOf(typeof(MM_CLIENT_DEWARP)));
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);
@@ -296,7 +296,7 @@ namespace MM.COMMON
                 Marshal.StructureToPtr(parms.Source.SourceParms, cpData, false);
                 MMSendMessage.SendMessage(parms.ChildMarker, GetHWND(), (uint) MMMessageBase.EC_MM_REQ_UPDATE_SOURCE, cpData, Marshal.SizeOf(typeof(MM_CLIENT_SOURCE)));
             }
-            catch { }
+            catch { status = mmStatus.ERROR_UNEXPECTED; }
             finally
             {
                 if (cpData != (IntPtr)0) Marshal.FreeHGlobal(cpData);

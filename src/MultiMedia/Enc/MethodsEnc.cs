@@ -49,7 +49,7 @@ namespace MultiMedia.Enc
                 // Tears down any earlier instance so a repeated Start never leaks the loaded
                 // library or encoder.
                 Stop(false);
-                string strMultiMediaPath = Environment.CurrentDirectory;
+                string strMultiMediaPath = AppDomain.CurrentDomain.BaseDirectory;
                 try
                 {
                     // Stored before loading so RestartInternal can replay the same settings later.
@@ -214,8 +214,8 @@ namespace MultiMedia.Enc
                 MM_MESSAGE response = MMJsonHelper.WebResponse(reply);
                 if (0 == response.mmStatus)
                 {
-                    RestartInternal();
-                    return null;
+                    // Start's error text, or null once the encoder runs again.
+                    return RestartInternal();
                 }
 
                 // return response
@@ -233,7 +233,7 @@ namespace MultiMedia.Enc
                         return DrateTec.Global._encoderObj
                             .DrawText((DrateTec.MMServerSession)session, overlay);
                 }
-                catch { }
+                catch (Exception ex) { return String.Format("Error: {0}", ex.Message); }
                 return "Error: uninitialized";
             }
         }
@@ -248,7 +248,7 @@ namespace MultiMedia.Enc
                         return DrateTec.Global._encoderObj
                                 .PrivacyMode((DrateTec.MMServerSession)session, bEnable);
                 }
-                catch { }
+                catch (Exception ex) { return String.Format("Error: {0}", ex.Message); }
 
                 return "Error: uninitialized";
             }
@@ -256,17 +256,18 @@ namespace MultiMedia.Enc
         /// <summary>
         /// Called only while _lock is already held; the lock is re-entrant for the same thread, so
         /// the nested Stop and Start do not block. Does nothing if Start never succeeded or Stop
-        /// has run.
+        /// has run. Returns Start's error text, or null.
         /// </summary>
-        private static void RestartInternal()
+        private static string RestartInternal()
         {
             if(_init != null)
             {
                 // Copied first because Stop clears _init.
                 MM_SERVER_INIT tmp = _init;
                 Stop(false);
-                Start(tmp);
+                return Start(tmp);
             }
+            return null;
         }
     }
 }
