@@ -42,7 +42,8 @@ namespace MultiMedia.Enc.Tests
                         try
                         {
                             IntPtr hWnd = Window("mm-late");
-                            Until(() => Session("Application-2")._parms._open.OpenParms.HWnd == hWnd, 15000);
+                            // The watchdog sets the handle, then opens the session.
+                            Until(() => Session("Application-2")._parms._open.OpenParms.HWnd == hWnd && Session("Application-2")._parms._online, 15000);
                             MMServerSession bound = Session("Application-2");
                             Assert.True(bound._parms._online);
 

@@ -23,6 +23,8 @@ namespace MultiMedia.Enc.Tests
         protected EncoderTest()
         {
             mmMethodsEnc.Stop();
+            // The last test's template saves may still run on their tasks.
+            lock (MMRegistry._keyLock)
             using (RegistryKey key = MMRegistry.OpenBBSubKey("DrateTec"))
                 foreach (string name in key.GetValueNames()) key.DeleteValue(name);
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -45,6 +47,7 @@ namespace MultiMedia.Enc.Tests
 
         protected static void SetDrateTecValue(string name, string value)
         {
+            lock (MMRegistry._keyLock)
             using (RegistryKey key = MMRegistry.OpenBBSubKey("DrateTec")) key.SetValue(name, value);
         }
 
