@@ -2,9 +2,9 @@
  * Stand-in for the Windows desktop, user32.dll, over libX11; built as libuser32.so.
  * Monitors are the X screens of the display (handle = screen number + 1, device name
  * \\.\DISPLAYn); windows are the top-level X windows with their WM_NAME, visible when mapped.
- * It delivers no window messages: SendMessage returns 0. Each call opens and closes its own X
- * connection, so it may be called from any thread; with no display there are no monitors and
- * no windows.
+ * It delivers no window messages: SendMessage returns 0. The calls share one X connection and
+ * take turns on it, so they may be called from any thread; with no display there are no
+ * monitors and no windows.
  */
 #include <X11/Xatom.h>
 #include <X11/Xlib.h>
@@ -39,6 +39,7 @@ typedef int (*EnumWindowsProc)(void *hWnd, void *lParam);
 
 static volatile int x_error;
 static pthread_mutex_t x_lock = PTHREAD_MUTEX_INITIALIZER;
+static Display *display;
 
 static int on_error(Display *d, XErrorEvent *e)
 {
@@ -48,32 +49,32 @@ static int on_error(Display *d, XErrorEvent *e)
 }
 
 /* An X error (a window that is gone) fails the call instead of ending the process. The calls
-   take turns: the error handler is process-wide, and the X server refuses connections that many
-   threads open at once. */
+   take turns: the error handler is process-wide. The connection is opened once and kept, since
+   the X server refuses other programs' connections while many are opened and closed. */
 static Display *begin(XErrorHandler *old)
 {
     pthread_mutex_lock(&x_lock);
     *old = XSetErrorHandler(on_error);
     x_error = 0;
     /* A server that has not yet accepted the last connections refuses new ones for a moment. */
-    Display *d = XOpenDisplay(NULL);
-    for (int tries = 0; !d && getenv("DISPLAY") && tries < 100; tries++) {
-        usleep(2000);
-        d = XOpenDisplay(NULL);
+    for (int tries = 0; !display && getenv("DISPLAY") && tries < 100; tries++) {
+        display = XOpenDisplay(NULL);
+        if (!display) usleep(2000);
     }
-    if (!d) {
+    if (!display) {
         XSetErrorHandler(*old);
         pthread_mutex_unlock(&x_lock);
     }
-    return d;
+    return display;
 }
 
 static int end(Display *d, XErrorHandler old)
 {
     XSync(d, False);
     int ok = !x_error;
-    XCloseDisplay(d);
-    XSetErrorHandler(old);
+    /* A handler that the program set meanwhile, such as the window toolkit's, stays. */
+    XErrorHandler meanwhile = XSetErrorHandler(old);
+    if (meanwhile != on_error) XSetErrorHandler(meanwhile);
     pthread_mutex_unlock(&x_lock);
     return ok;
 }

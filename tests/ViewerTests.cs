@@ -26,18 +26,22 @@ namespace MultiMedia.Enc.Tests
             catch (UnauthorizedAccessException) { return ""; }
         }
 
-        private static StringWriter CaptureLog()
+        /// <summary>
+        /// The console's text so far, read under the lock that its writers take.
+        /// </summary>
+        private static Func<string> CaptureLog()
         {
             StringWriter log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
-            return log;
+            TextWriter writer = TextWriter.Synchronized(log);
+            Console.SetOut(writer);
+            return () => { lock (writer) return log.ToString(); };
         }
 
         [Fact]
         public void TestUrlOpensOneViewerThatLogsTheStreamAndStopsWhenClosed()
         {
             TextWriter console = Console.Out;
-            StringWriter log = CaptureLog();
+            Func<string> log = CaptureLog();
             try
             {
                 Start();
@@ -50,8 +54,8 @@ namespace MultiMedia.Enc.Tests
                         On<Settings>(s => Click(s, "TestURLbutton")).Wait();
                         viewer = Until(TestSession);
                         Assert.NotEqual(IntPtr.Zero, viewer.Alive());
-                        Until(() => log.ToString().Contains("- width=640 height=480 fourcc=828601953 framerate=10 duration=0"));
-                        Until(() => log.ToString().Contains("Media source sample time stamp second 1 of 0"));
+                        Until(() => log().Contains("- width=640 height=480 fourcc=828601953 framerate=10 duration=0"));
+                        Until(() => log().Contains("Media source sample time stamp second 1 of 0"));
 
                         On<Settings>(s => Click(s, "TestURLbutton")).Wait();
                         second = TestSession();
@@ -83,7 +87,7 @@ namespace MultiMedia.Enc.Tests
         public void AViewerWithNoCallbackOfItsOwnLogsTheEngineSessionAndItsErrors()
         {
             TextWriter console = Console.Out;
-            StringWriter log = CaptureLog();
+            Func<string> log = CaptureLog();
             try
             {
                 Start();
@@ -93,9 +97,9 @@ namespace MultiMedia.Enc.Tests
                 Assert.Equal(mmStatus.SUCCESS, known.Open(CONTEXT.INTERNAL, MM_INPUT_TYPE.MM_STREAM));
                 Assert.Equal(mmStatus.SUCCESS, unknown.Open(CONTEXT.INTERNAL, MM_INPUT_TYPE.MM_STREAM));
 
-                Until(() => log.ToString().Contains("Status 0x1400000A - Session opened"));
-                Until(() => log.ToString().Contains("ERROR - Session 0x0 Status 0x11000007 - Error: no stream at rtsp://127.0.0.1:554/nothing"));
-                Assert.DoesNotContain("INFO - Session 0x0 ", log.ToString());
+                Until(() => log().Contains("Status 0x1400000A - Session opened"));
+                Until(() => log().Contains("ERROR - Session 0x0 Status 0x11000007 - Error: no stream at rtsp://127.0.0.1:554/nothing"));
+                Assert.DoesNotContain("INFO - Session 0x0 ", log());
 
                 Until(() => Application.OpenForms.OfType<WindowParent>().Count(w => w.Visible) == 2);
                 foreach (WindowParent window in Application.OpenForms.OfType<WindowParent>().ToList())
