@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -28,6 +29,11 @@ namespace MultiMedia.Enc.Tests
             using (RegistryKey key = MMRegistry.OpenBBSubKey("DrateTec"))
                 foreach (string name in key.GetValueNames()) key.DeleteValue(name);
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            // The pointer rests in a corner, away from the windows that the tests open: under
+            // Mono, windows of two threads that open under the pointer break their shared hover
+            // timer, and a dialog's message loop ends with an exception.
+            Rectangle screen = Screen.PrimaryScreen.Bounds;
+            Cursor.Position = new Point(screen.Right - 1, screen.Bottom - 1);
         }
 
         public void Dispose()
