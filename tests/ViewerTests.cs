@@ -121,7 +121,7 @@ namespace MultiMedia.Enc.Tests
             session._Parms.Open.URL = "/bin/sh";
             session._Parms.Open.Arguments = "-c \"echo started > " + started + "; sleep 1\"";
 
-            Assert.Equal(mmStatus.mmStsOk, session.Open(CONTEXT.APPLICATION, MM_INPUT_TYPE.MM_STREAM));
+            Assert.Equal(mmStatus.SUCCESS, session.Open(CONTEXT.APPLICATION, MM_INPUT_TYPE.MM_STREAM));
             Assert.Equal(STATE.OPEN, session._SessionState);
             Until(() => File.Exists(started));
             Until(() => session._SessionState == STATE.STOPPED);

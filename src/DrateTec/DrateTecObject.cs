@@ -223,7 +223,7 @@ namespace DrateTec
                 svrSession._parms._overlay.OverlayParams.TextColor);
 
             // A null return means success; any failure comes back as an "Error: ..." string.
-            if (sts != MultiMedia.mmStatus.mmStsOk) return String.Format("Error: {0}", sts);
+            if (sts != MultiMedia.mmStatus.SUCCESS) return String.Format("Error: {0}", sts);
             return null;
         }
 
@@ -234,7 +234,7 @@ namespace DrateTec
         {
             svrSession._parms._privacyMode = bEnable;
             MultiMedia.mmStatus sts = svrSession.UpdatePrivacyMode();
-            if (sts != MultiMedia.mmStatus.mmStsOk) return String.Format("Error: {0}", sts);
+            if (sts != MultiMedia.mmStatus.SUCCESS) return String.Format("Error: {0}", sts);
             return null;
         }
 

@@ -99,7 +99,7 @@ namespace DrateTec
         /// <param name="hSession"></param>
         /// <param name="pMediaSample"></param>
         /// <param name="pUserData"></param>
-        /// <returns>mmStatus.MM_SUCCESS</returns>
+        /// <returns>mmStatus.SUCCESS</returns>
         private mmStatus DataCallbackFN(IntPtr hSession, IntPtr pMediaSample, IntPtr pUserData)
         {
             try
@@ -116,7 +116,7 @@ namespace DrateTec
                 MMDebug.ConsoleWriteLineDbg((int)MMDebug.DBGSyslogLevel.LOG_INFO, ConsoleColor.Black, "{0} Exception caught.", ex);
             }
 
-            return mmStatus.MM_SUCCESS;
+            return mmStatus.SUCCESS;
         }
 
         private void DataCallbackFNEx(MMSession session, MM_DATA mediaSample)

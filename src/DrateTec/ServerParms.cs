@@ -186,12 +186,12 @@ namespace DrateTec
             parms._open.OpenParms.HMonitor = IntPtr.Zero;
 
             parms._open.OpenParms.EncodeParams.Size = (uint)Marshal.SizeOf(typeof(MM_SERVER_ENCODE));
-            parms._open.OpenParms.EncodeParams.CODEC = MM_CODEC_ENCODE.MM_ENCODE_CODEC_AVC;
+            parms._open.OpenParms.EncodeParams.CODEC = MM_CODEC_ENCODE.CODEC_AVC;
             parms._open.OpenParms.EncodeParams.FrameRate = 10;
             parms._open.OpenParms.EncodeParams.AVCParams.KeyFrameInterval = 30;
-            parms._open.OpenParms.EncodeParams.AVCParams.Profile = MM_ENC_PROFILE.MM_ENC_PROFILE_HIGH;
-            parms._open.OpenParms.EncodeParams.AVCParams.TargetUsage = MM_ENC_TARGET_USAGE.MM_ENC_TARGET_USAGE_BEST_QUALITY;
-            parms._open.OpenParms.EncodeParams.AVCParams.RateMethod = MM_ENC_RATE_METHOD.MM_ENC_RATE_METHOD_VBR_UNREST;
+            parms._open.OpenParms.EncodeParams.AVCParams.Profile = MM_ENC_PROFILE.PROFILE_HIGH;
+            parms._open.OpenParms.EncodeParams.AVCParams.TargetUsage = MM_ENC_TARGET_USAGE.TARGET_QUALITY;
+            parms._open.OpenParms.EncodeParams.AVCParams.RateMethod = MM_ENC_RATE_METHOD.RATE_METHOD_VBR;
             parms._open.OpenParms.EncodeParams.AVCParams.TargetKbps = 5000;
             parms._open.OpenParms.EncodeParams.JPGParams.QFactor = 75;
 

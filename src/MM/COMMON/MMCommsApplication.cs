@@ -24,7 +24,7 @@ namespace MM.COMMON
 
         public override MultiMedia.mmStatus Open(SDK.MMParameters parms)
         {
-            MultiMedia.mmStatus sts = MultiMedia.mmStatus.mmStsOk;
+            MultiMedia.mmStatus sts = MultiMedia.mmStatus.SUCCESS;
 
             // A new process wrapper replaces any earlier one, which is released first.
             Release();
@@ -39,7 +39,7 @@ namespace MM.COMMON
                 sts = MultiMedia.mmStatus.mmStsBadProcessError;
 
             //error
-            if (sts != MultiMedia.mmStatus.mmStsOk)
+            if (sts != MultiMedia.mmStatus.SUCCESS)
             {
                 MMDebug.ConsoleWriteLineDbg(1, ConsoleColor.Black, "Failed to Creating Application Window. Error: " + sts);
                 // On failure the wrapper is dropped, so Alive returns zero and ProcessExitEvent
@@ -67,7 +67,7 @@ namespace MM.COMMON
             //close
             if (_process != null) _process.Release();
 
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace MM.COMMON
         {
             lock (_openLock)
             {
-                MultiMedia.mmStatus sts = MultiMedia.mmStatus.mmStsOk;
+                MultiMedia.mmStatus sts = MultiMedia.mmStatus.SUCCESS;
 
                 if (_process != null) _process.Release();
                 else sts = MultiMedia.mmStatus.mmStsNotFoundError;
@@ -146,7 +146,7 @@ namespace MM.COMMON
 
             }
             PositionWatchDog(parms);
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
    
         //poor mans SetWindowPos 
@@ -242,7 +242,7 @@ namespace MM.COMMON
         {
             if (_process == null) return MultiMedia.mmStatus.mmStsNotFoundError;
             _process.AddProcessExitEvent(handler);
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
     }
 }

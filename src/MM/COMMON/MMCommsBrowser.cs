@@ -40,7 +40,7 @@ namespace MM.COMMON
 
         public override MultiMedia.mmStatus Open(SDK.MMParameters parms)
         {
-            MultiMedia.mmStatus sts = MultiMedia.mmStatus.mmStsOk;
+            MultiMedia.mmStatus sts = MultiMedia.mmStatus.SUCCESS;
 
             _url = parms.Open.URL;
 
@@ -91,7 +91,7 @@ namespace MM.COMMON
             if (_webView != null)
             { 
                 _webView.Release();
-                return MultiMedia.mmStatus.mmStsOk;
+                return MultiMedia.mmStatus.SUCCESS;
             }
             else if(_browser != null) 
                 return _browser.Close();
@@ -103,7 +103,7 @@ namespace MM.COMMON
         /// </summary>
         public override MultiMedia.mmStatus Release()
         {
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
 
         public override MultiMedia.mmStatus UpdateWindow(SDK.MMParameters parms, Boolean bfirstChild)
@@ -157,7 +157,7 @@ namespace MM.COMMON
                     0x0040);
             }
 
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
 
         public override MultiMedia.mmStatus UpdateOpen(SDK.MMParameters parms)
@@ -205,7 +205,7 @@ namespace MM.COMMON
         {
             if (_webView == null) return MultiMedia.mmStatus.mmStsNotFoundError;
             _webView.AddProcessExitEvent(handler);
-            return MultiMedia.mmStatus.mmStsOk;
+            return MultiMedia.mmStatus.SUCCESS;
         }
 
         /// <summary>

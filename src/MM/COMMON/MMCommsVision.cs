@@ -108,7 +108,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus Play(MMParameters parms)
         {
-            return (mmStatus)mmStatus.ERR_UNEXPECTED;
+            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// Pause()
@@ -121,7 +121,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus Pause(MMParameters parms)
         {
-             return (mmStatus)mmStatus.ERR_UNEXPECTED;
+             return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// Close()
@@ -219,7 +219,7 @@ namespace MM.COMMON
         public override mmStatus UpdateOpen(MMParameters parms)
         {
          
-            return (mmStatus)mmStatus.ERR_UNEXPECTED;
+            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// UpdateDewarp()
@@ -233,7 +233,7 @@ namespace MM.COMMON
         public override mmStatus UpdateDewarp(MMParameters parms)
         {
           
-                return (mmStatus)mmStatus.ERR_UNEXPECTED;
+                return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// UpdateTitleText()
@@ -247,7 +247,7 @@ namespace MM.COMMON
         public override mmStatus UpdateTitleText(String text)
         {
 
-            return (mmStatus)mmStatus.ERR_UNEXPECTED;
+            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
 
         public override mmStatus UpdateOSDText(String text)
@@ -304,7 +304,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus UpdateSource(MMParameters parms)
         {
-             return (mmStatus)mmStatus.ERR_UNEXPECTED;
+             return (mmStatus)mmStatus.ERROR_UNEXPECTED;
   
         }
 
@@ -418,7 +418,7 @@ namespace MM.COMMON
         public override mmStatus ProcessExitEvent(System.EventHandler handler)
         {
 
-            return (mmStatus)mmStatus.ERR_UNEXPECTED;
+            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
         }
 
 
