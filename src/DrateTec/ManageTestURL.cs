@@ -174,7 +174,10 @@ namespace DrateTec
 
                 // A status has to match every bit of a mask. Tests run as info, then warning, then
                 // error, so a status that fits several masks takes the first branch.
-                if ((status & 0x14000000) == 0x14000000 || ((status & 0x24000000) == 0x24000000))
+                if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_INFO) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_INFO ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_TRACE) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_TRACE)
                 {   // info
                     txt = string.Format("INFO - Session 0x{0:X} Status 0x{1:X} - {2}", hSession, status, message);
                     // The session's own parameters tell whether the window has a border and title
@@ -219,11 +222,17 @@ namespace DrateTec
                         MMSendMessage.SendWindowText(session.Alive(), txt, MMSendMessage.MM_WIN_TXT_FLAG.MM_WT_MW);
                     }
                 }
-                else if ((status & 0x12000000) == 0x12000000 || ((status & 0x22000000) == 0x22000000))
+                else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_WARN) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_WARN ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_DEBUG) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_DEBUG)
                 {   // warning
                     txt = string.Format("WARNING - Session 0x{0:X} Status 0x{1:X} - {2}", hSession, status, message);
                 }
-                else if ((status & 0x11000000) == 0x11000000 || ((status & 0x21000000) == 0x21000000))
+                else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_ERROR) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_ERROR ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_CRITICAL) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_CRITICAL)
                 {   // error
                     // This status logs an empty line, since txt is never set on this path.
                     if (status == 0x11000011)

@@ -383,7 +383,10 @@ namespace MM.COMMON
                 long longSession = hSession.ToInt64();
 
                 // Success status messages
-                if ((status & 0x14000000) == 0x14000000 || (status & 0x24000000) == 0x24000000)
+                if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_INFO) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_INFO ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_TRACE) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_TRACE)
                 {
                     // Send to Console log
                     msg = string.Format("INFO - Session 0x{0:X} Status 0x{1:X} - {2}", longSession, status, message);
@@ -398,7 +401,10 @@ namespace MM.COMMON
                     MMDebug.ConsoleWriteLineDbg(MMDebug.DENUG_TRACE_PRINT_LEVEL_INFO, ConsoleColor.Black, msg);
                 }
                 // Warning status messages
-                else if ((status & 0x12000000) == 0x12000000 || (status & 0x22000000) == 0x22000000)
+                else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_WARN) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_WARN ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_DEBUG) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_DEBUG)
                 {
                     // Send to Console log
                     msg = string.Format("WARNING - Session 0x{0:X} Status 0x{1:X} - {2}", longSession, status, message);
@@ -406,7 +412,10 @@ namespace MM.COMMON
                     MMDebug.ConsoleWriteLineDbg(MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR, ConsoleColor.Black, msg);
                 }
                 // Error status messages
-                else if ((status & 0x11000000) == 0x11000000 || (status & 0x21000000) == 0x21000000)
+                else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_ERROR) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_ERROR ||
+                    (status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_CRITICAL) ==
+                    STATUS_MM_SERVER.MM_STATUS_MM_SRV_CRITICAL)
                 {
                     // Send to Console log
                     msg = string.Format("ERROR - Session 0x{0:X} Status 0x{1:X} - {2}", longSession, status, message);
