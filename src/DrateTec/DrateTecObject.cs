@@ -176,7 +176,7 @@ namespace DrateTec
                 about.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
                 about.Location = new System.Drawing.Point(left, top);
             }
-            var result = about.ShowDialog();
+            about.ShowDialog();
             if (about.restartOnExit) restart = true;
             about.Dispose();
 
@@ -246,7 +246,7 @@ namespace DrateTec
             // A closed encoder's watchdog must not re-open its sessions: once disposed, a tick
             // that is running cannot enable it again.
             _streamingWatchDog.Dispose();
-            foreach (var svrSession in (List<MultiMedia.Enc.MM_SERVER_SESSION>)_sessionList)
+            foreach (var svrSession in _sessionList)
             {
                 MMServerSession mmServerSession = (MMServerSession)svrSession.HSession;
 
@@ -274,7 +274,7 @@ namespace DrateTec
             List<MM.COMMON.MMWindowEnum.AppWindow> windowList = null;
             List<MM.COMMON.MMMonitor.MonitorInfo> monitorExInfo = null;
 
-            foreach (MultiMedia.Enc.MM_SERVER_SESSION svrSession in (List<MultiMedia.Enc.MM_SERVER_SESSION>)_sessionList)
+            foreach (MultiMedia.Enc.MM_SERVER_SESSION svrSession in _sessionList)
             {
                 MMServerSession mmServerSession = (MMServerSession)svrSession.HSession;
 

@@ -19,8 +19,6 @@ namespace DrateTec
 
 			_session = session;
 
-			_EncodeParams = new MM_SERVER_ENCODE();
-
 			_EncodeParams = _session._parms._open.OpenParms.EncodeParams;
 
 			comboBoxUsage.Items.Add("Quality");
@@ -157,12 +155,12 @@ namespace DrateTec
 			if (Char.IsNumber(e.KeyChar)) { return; }
 
 			// Backspace (8) still passes so digits can be deleted.
-			e.Handled = (e.KeyChar != (char)8) ? true : false;
+			e.Handled = e.KeyChar != (char)8;
 		}
 
 		private void textBoxGOP_TextChanged(object sender, EventArgs e)
 		{
-			uint gop = 10000;
+			uint gop;
 
 			// TryParse leaves 0 on failure, so an empty box stores 0, which the form labels as
 			// infinite.

@@ -60,7 +60,6 @@ namespace DrateTec
                 {
                     // The old pinned handle is freed; its session has stopped or lost its window.
                     if (_gcHandle.IsAllocated) _gcHandle.Free();
-                    _session = null;
                     _session = new MMSession(1);
                     // The pinned handle is passed to native code as the status user data so the
                     // callbacks can get the managed session back through GCHandle.FromIntPtr.
@@ -69,7 +68,7 @@ namespace DrateTec
                     _session._Parms.Open.PassWord = pass;                  // password if required
                     _session._Parms.Open.URL = url;                        // camera url we want, user parameters
                     // The ID is only a fixed test value.
-                    _session._Parms.uintID = (uint)101;                    // Just for testing
+                    _session._Parms.uintID = 101;                          // Just for testing
                     _session._Parms.Open.OpenParms.BNetTCP = 0;            // use TCP protocol
                     _session._Parms.Open.OpenParms.CacheVideo = 0;         // disable caching default
                     _session._Parms.Window.WindowParms.BorderAndTitleBar = true;
@@ -251,7 +250,7 @@ namespace DrateTec
                     }
                 }
 
-                MMDebug.ConsoleWriteLineDbg((int)MMDebug.DBGSyslogLevel.LOG_INFO, ConsoleColor.Black, $"{txt}");
+                MMDebug.ConsoleWriteLineDbg((int)MMDebug.DBGSyslogLevel.LOG_INFO, ConsoleColor.Black, txt);
             }
             catch (Exception ex)
             {
@@ -286,27 +285,27 @@ namespace DrateTec
                 if (key == "duration")
                 {
                     // Values that fail to parse leave the earlier stored value unchanged.
-                    if (double.TryParse(myDictionary.Values.ElementAt<string>(i), out double temp))
+                    if (double.TryParse(myDictionary.Values.ElementAt(i), out double temp))
                         _videoDuration = temp;
                 }
                 else if (key == "width")
                 {
-                    if (uint.TryParse(myDictionary.Values.ElementAt<string>(i), out uint temp))
+                    if (uint.TryParse(myDictionary.Values.ElementAt(i), out uint temp))
                         _videoWidth = temp;
                 }
                 else if (key == "height")
                 {
-                    if (uint.TryParse(myDictionary.Values.ElementAt<string>(i), out uint temp))
+                    if (uint.TryParse(myDictionary.Values.ElementAt(i), out uint temp))
                         _videoHeight = temp;
                 }
                 else if (key == "framerate")
                 {
-                    if (double.TryParse(myDictionary.Values.ElementAt<string>(i), out double temp))
+                    if (double.TryParse(myDictionary.Values.ElementAt(i), out double temp))
                         _videoFPS = temp;
                 }
                 else if (key == "fourcc")
                 {
-                    _videoFourCC = myDictionary.Values.ElementAt<string>(i);
+                    _videoFourCC = myDictionary.Values.ElementAt(i);
                     // Two known numeric codes are replaced by readable names. Any other value is
                     // shown as received.
                     if (_videoFourCC == "1734701162") _videoFourCC = "MJPEG"; else if (_videoFourCC == "828601953") _videoFourCC = "AVC1";

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Runtime.InteropServices;
 using MM.COMMON;
 using MultiMedia;
@@ -12,19 +11,11 @@ namespace DrateTec
     {
         public GCHandle _gcHandle;
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private uint      _uintIDField;
-        public uint      _uintID
-        {
-          get  {return _uintIDField;}  set {_uintIDField = value;}}
+        public uint      _uintID { get; set; }
 
         public IntPtr    _hSession;
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Open      _openField;
-        public Open      _open
-        {
-          get{return _openField;}  set {_openField = value;}}
+        public Open      _open { get; set; }
 
         public mmStatus  _sts = mmStatus.INVALID_USERDATA;
         public string    _url = "";

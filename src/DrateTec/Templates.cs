@@ -30,7 +30,7 @@ namespace DrateTec
         /// <summary>
         /// Authentication defaults to on only when both a user name and a password are configured.
         /// </summary>
-        public bool EnableAuthentication = (!String.IsNullOrEmpty(Global._userName) && !String.IsNullOrEmpty(Global._password)) ? true : false;
+        public bool EnableAuthentication = !String.IsNullOrEmpty(Global._userName) && !String.IsNullOrEmpty(Global._password);
         public bool PrivacyMode = false;
         public String URL = "";
     }
@@ -98,10 +98,7 @@ namespace DrateTec
                 using (RegistryKey subKey = MMRegistry.OpenBBSubKey("DrateTec"))
                 if (subKey != null)
                 {
-                    // This instance is replaced by the deserialised one on the next line.
-                    Template template = new Template();
-
-                    template = JsonConvert.DeserializeObject<Template>((string)subKey.GetValue(urlTag));
+                    Template template = JsonConvert.DeserializeObject<Template>((string)subKey.GetValue(urlTag));
                     parms._open.OpenParms.EncodeParams.CODEC = (MultiMedia.MM_CODEC_ENCODE)template.CODEC;
                     parms._open.OpenParms.EncodeParams.FrameRate = (uint)template.FrameRate;
                     parms._open.OpenParms.EncodeParams.AVCParams.KeyFrameInterval = (uint)template.KeyFrameInterval;

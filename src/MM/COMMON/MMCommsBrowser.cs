@@ -55,7 +55,7 @@ namespace MM.COMMON
                     parms.Window.WindowParms.Placement.Right, parms.Window.WindowParms.Placement.Bottom);
 
                 if (!String.IsNullOrEmpty(parms.Open.UserName) && !String.IsNullOrEmpty(parms.Open.PassWord))
-                    cmdWebView += String.Format(" {0} {1}", (object)parms.Open.UserName, (object)parms.Open.PassWord);
+                    cmdWebView += String.Format(" {0} {1}", parms.Open.UserName, parms.Open.PassWord);
    
                 if (!_webView.Load(cmdWebView, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _externalExecName), false))
                     _webView = null;

@@ -31,7 +31,7 @@ namespace MM.COMMON
             if (_process != null)
                 return _process.GetHWND();
             else
-                return (IntPtr)null;
+                return IntPtr.Zero;
         }
 
         public override IntPtr Alive()
@@ -83,8 +83,7 @@ namespace MM.COMMON
                 MMDebug.ConsoleWriteLineDbg(
                     MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR,
                     ConsoleColor.Black,
-                    "Failed to Creating External Window. Error: " + status,
-                    System.Array.Empty<object>());
+                    "Failed to Creating External Window. Error: " + status);
                 // Clearing the process after a failure makes Close, Release and ProcessExitEvent
                 // return ERROR_MISSING_HWND afterwards.
                 _process = null;
@@ -141,7 +140,7 @@ namespace MM.COMMON
                 GetHWND(),
                 (uint) MMMessageBase.EC_MM_REQ_PAUSE,
                 (IntPtr) 0,
-                (int) 0
+                0
                 );
             return mmStatus.SUCCESS;
         }
@@ -157,7 +156,7 @@ namespace MM.COMMON
                 MMInterop.SendMessage(
                     GetHWND(),
                     (uint) MMMessageBase.EC_MM_REQ_CLOSE,
-                    (IntPtr)(long)parms.ChildMarker,
+                    (IntPtr)parms.ChildMarker,
                     (IntPtr) 0
                     );
             }

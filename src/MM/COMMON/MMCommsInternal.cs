@@ -31,7 +31,7 @@ namespace MM.COMMON
             if (_window != null)
                 return _window.GetHWND();
             else
-                return (IntPtr)null;
+                return IntPtr.Zero;
         }
 
         public override IntPtr Alive()
@@ -156,7 +156,7 @@ namespace MM.COMMON
                 GetHWND(),
                 (uint)MMMessageBase.EC_MM_REQ_PAUSE,
                 (IntPtr)0,
-                (int)0
+                0
                 );
             return mmStatus.SUCCESS;
         }
@@ -171,7 +171,7 @@ namespace MM.COMMON
                 MMInterop.SendMessage(
                     GetHWND(),
                     (uint)MMMessageBase.EC_MM_REQ_CLOSE,
-                    (IntPtr)(long)parms.ChildMarker,
+                    (IntPtr)parms.ChildMarker,
                     (IntPtr)0
                     );
             }

@@ -63,15 +63,13 @@ namespace MM.COMMON
             _input = Int32.Parse(parms.Open.Arguments);
             // Input 2 with ChildMarker 3 gives the id "2003". This keeps windows on different
             // inputs or child slots apart, as long as ChildMarker stays below 1000.
-            _id = (((_input * 1000) + parms.ChildMarker)).ToString();
+            _id = (_input * 1000 + parms.ChildMarker).ToString();
             // A new MMProcess is made for every command, so _process only ever refers to the most
             // recent stub invocation.
             _process = new MMProcess(true, System.Diagnostics.ProcessWindowStyle.Hidden, true);
 
-            String cmdLine = "";
+            String cmdLine = string.Format("-id={0}", _id);
 
-
-             cmdLine =     string.Format("-id={0}", _id);
             cmdLine +=     string.Format( " -Input={0}", _input);
             cmdLine +=     string.Format( " -AudioEnable={0}", parms.AudioEnabled);  
             // The stub takes the placement in the order Top, Left, Right, Bottom, not the more
@@ -89,7 +87,7 @@ namespace MM.COMMON
 
             // A failed launch is the only case reported as ERR_PROCESS. Otherwise the result of
             // the five-second wait becomes the returned status.
-            if (_process.Load(cmdLine, _cmdStub, false) == false) return (mmStatus)mmStatus.ERR_PROCESS;
+            if (!_process.Load(cmdLine, _cmdStub, false)) return mmStatus.ERR_PROCESS;
 
             // Open waits longer than the other commands, which wait three seconds.
             status = (mmStatus)_process.WaitForExit(5000);          
@@ -108,7 +106,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus Play(MMParameters parms)
         {
-            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+            return mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// Pause()
@@ -121,7 +119,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus Pause(MMParameters parms)
         {
-             return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+             return mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// Close()
@@ -183,7 +181,7 @@ namespace MM.COMMON
             else
             {
 
-                if (parms.Window.WindowParms.TopMost == true) cmdLine += " -AlwaysOnTop=1";
+                if (parms.Window.WindowParms.TopMost) cmdLine += " -AlwaysOnTop=1";
                 else cmdLine += " -AlwaysOnTop=0";
 
                 switch (parms.Window.WindowParms.ShowState)
@@ -219,7 +217,7 @@ namespace MM.COMMON
         public override mmStatus UpdateOpen(MMParameters parms)
         {
          
-            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+            return mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// UpdateDewarp()
@@ -233,7 +231,7 @@ namespace MM.COMMON
         public override mmStatus UpdateDewarp(MMParameters parms)
         {
           
-                return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+                return mmStatus.ERROR_UNEXPECTED;
         }
         /************************************************
         /// UpdateTitleText()
@@ -247,7 +245,7 @@ namespace MM.COMMON
         public override mmStatus UpdateTitleText(String text)
         {
 
-            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+            return mmStatus.ERROR_UNEXPECTED;
         }
 
         public override mmStatus UpdateOSDText(String text)
@@ -304,7 +302,7 @@ namespace MM.COMMON
          /* **********************************************/
         public override mmStatus UpdateSource(MMParameters parms)
         {
-             return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+             return mmStatus.ERROR_UNEXPECTED;
   
         }
 
@@ -350,27 +348,27 @@ namespace MM.COMMON
                 {
                     // Each edge becomes the fraction v/100, capped at 1.0. For example, Top = 25
                     // gives 0.25. With a 1080-line source this gives (int)(0.25 * 1080.5) = 270.
-                    perc = (double)parms.Zoom.ZoomParms.Top / 100.0;
+                    perc = parms.Zoom.ZoomParms.Top / 100.0;
                     // The cap keeps every pixel edge within the source frame.
                     if (perc > 1.0) perc = 1.0;
 
                     // The +0.5 is added to the size before the multiply, and the cast truncates
                     // the result.
-                    int src_top = (int)(perc * (double)((double)sheight + 0.5));
+                    int src_top = (int)(perc * (sheight + 0.5));
 
-                    perc = (double)parms.Zoom.ZoomParms.Left / 100.0;
+                    perc = parms.Zoom.ZoomParms.Left / 100.0;
                     if (perc > 1.0) perc = 1.0;
-                    int src_left = (int)(perc * (double)((double)swidth + 0.5)); ;
+                    int src_left = (int)(perc * (swidth + 0.5));
 
 
-                    perc = (double)parms.Zoom.ZoomParms.Bottom / 100.0;
+                    perc = parms.Zoom.ZoomParms.Bottom / 100.0;
                     if (perc > 1.0) perc = 1.0;
-                    int src_bottom = (int)(perc * (double)((double)sheight + 0.5));
+                    int src_bottom = (int)(perc * (sheight + 0.5));
 
 
-                    perc = (double)parms.Zoom.ZoomParms.Right / 100.0;
+                    perc = parms.Zoom.ZoomParms.Right / 100.0;
                     if (perc > 1.0) perc = 1.0;
-                    int src_right = (int) (perc * (double)((double)swidth + 0.5));
+                    int src_right = (int) (perc * (swidth + 0.5));
 
                     // The stub expects x/y in the order top, left, then width and height, which
                     // are worked out from the opposite edges. A right or bottom edge smaller than
@@ -418,7 +416,7 @@ namespace MM.COMMON
         public override mmStatus ProcessExitEvent(System.EventHandler handler)
         {
 
-            return (mmStatus)mmStatus.ERROR_UNEXPECTED;
+            return mmStatus.ERROR_UNEXPECTED;
         }
 
 

@@ -72,15 +72,12 @@ namespace MultiMedia.Enc
                                 "DrateTec");
                             if (key != null)
                             {
-                                MMConst.MM_OEM_ID oem = (MMConst.MM_OEM_ID)key.GetValue(
+                                DrateTec.Global._oem = (MMConst.MM_OEM_ID)key.GetValue(
                                     "OEM", (int)DrateTec.Global._oem);
-                                DrateTec.Global._oem = oem;
-                                string ip = (string)key.GetValue(
+                                DrateTec.Global._ipaddress = (string)key.GetValue(
                                     "IPAddress", DrateTec.Global._ipaddress);
-                                DrateTec.Global._ipaddress = ip;
-                                string logo = (string)key.GetValue(
+                                DrateTec.Global._logoPath = (string)key.GetValue(
                                     "LogoPath", DrateTec.Global._logoPath);
-                                DrateTec.Global._logoPath = logo;
                                 // A logo path that no longer exists is cleared so later code sees
                                 // null rather than a dead file.
                                 if (!File.Exists(DrateTec.Global._logoPath)) DrateTec.Global._logoPath = null;
@@ -172,9 +169,8 @@ namespace MultiMedia.Enc
 		        {
                     if (DrateTec.Global._encoderObj != null)
                     {
-                        bool bShow = DrateTec.Global._encoderObj
+                        return DrateTec.Global._encoderObj
                                 .ShowSettings((DrateTec.MMServerSession)session, left, top);
-                        return bShow;
                     }
 		        }
 		        catch {}
