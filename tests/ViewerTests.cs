@@ -143,7 +143,7 @@ namespace MultiMedia.Enc.Tests
             session._Parms.Open.PassWord = "pass word";
             Assert.Equal(mmStatus.SUCCESS, session.Open(CONTEXT.EXTERNAL, MM_INPUT_TYPE.MM_STREAM));
 
-            string title = "app_decode_client " + MMCommsExternal.ParmsToCmdlne(session._Parms, true) + " -user=the user -pass=pass word -reserved=0";
+            string title = "app_decode_client " + MMCommsExternal.ParmsToCmdline(session._Parms, true) + " -user=the user -pass=pass word -reserved=0";
             Until(() => Window(title));
             // The stand-in shows one argument a line: each credential is one argument.
             string shown = Until(() => Directory.GetDirectories("/proc").Select(ProcessArguments).FirstOrDefault(a => a.StartsWith("xmessage\0-title\0" + title + "\0")));
@@ -157,12 +157,12 @@ namespace MultiMedia.Enc.Tests
         {
             MMParameters parms = new MMParameters();
             parms.Open.URL = "\"rtsp://host/a b\"";
-            Assert.StartsWith("-url=rtsp%3A%2F%2Fhost%2Fa%20b -x=0 ", MMCommsExternal.ParmsToCmdlne(parms, true));
-            Assert.DoesNotContain(" -se=", MMCommsExternal.ParmsToCmdlne(parms, true));
+            Assert.StartsWith("-url=rtsp%3A%2F%2Fhost%2Fa%20b -x=0 ", MMCommsExternal.ParmsToCmdline(parms, true));
+            Assert.DoesNotContain(" -se=", MMCommsExternal.ParmsToCmdline(parms, true));
 
             parms.Dewarp.DewarpParms.BSessionEnabled = 1;
-            Assert.Contains(" -se=1 -pf=", MMCommsExternal.ParmsToCmdlne(parms, true));
-            Assert.DoesNotContain(" -se=", MMCommsExternal.ParmsToCmdlne(parms, false));
+            Assert.Contains(" -se=1 -pf=", MMCommsExternal.ParmsToCmdline(parms, true));
+            Assert.DoesNotContain(" -se=", MMCommsExternal.ParmsToCmdline(parms, false));
         }
     }
 }

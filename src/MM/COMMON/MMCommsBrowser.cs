@@ -85,7 +85,7 @@ namespace MM.COMMON
         /// <summary>
         /// The helper process takes precedence; _browser is closed only when no helper is running.
         /// </summary>
-        public override MultiMedia.mmStatus Close(SDK.MMParameters parmsr)
+        public override MultiMedia.mmStatus Close(SDK.MMParameters parms)
         {
             //close
             if (_webView != null)

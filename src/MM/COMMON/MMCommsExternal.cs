@@ -54,7 +54,7 @@ namespace MM.COMMON
 
             // The dewarp switches are always included for the external client, as long as the
             // session has dewarping enabled.
-            string cmdline = ParmsToCmdlne(parms, true);
+            string cmdline = ParmsToCmdline(parms, true);
 
             if (!string.IsNullOrEmpty(parms.Open.UserName))
                 cmdline += " -user=" + QuoteArgument(parms.Open.UserName);
@@ -81,7 +81,7 @@ namespace MM.COMMON
             if (status != mmStatus.SUCCESS)
             {
                 MMDebug.ConsoleWriteLineDbg(
-                    MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR,
+                    MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR,
                     ConsoleColor.Black,
                     "Failed to Creating External Window. Error: " + status);
                 // Clearing the process after a failure makes Close, Release and ProcessExitEvent
@@ -355,7 +355,7 @@ namespace MM.COMMON
         /// Builds the launch arguments for the client. The URL has its surrounding quotes removed
         /// and is then percent-encoded, so spaces cannot split the argument.
         /// </summary>
-        public static string ParmsToCmdlne(MMParameters parms, bool addDewarp)
+        public static string ParmsToCmdline(MMParameters parms, bool addDewarp)
         {
             string cmdline = "-url=" + Uri.EscapeDataString(parms.Open.URL.TrimStart('\"').TrimEnd('\"'));
             cmdline += " -x=" + parms.Window.WindowParms.Placement.Left;

@@ -357,12 +357,12 @@ namespace MM.COMMON
                 catch (Exception e)
                 {
                     MMDebug.ConsoleWriteLineDbg(
-                        MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR,
+                        MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR,
                         ConsoleColor.Black,
                         String.Format("{0} StatusCallbackFN Exception caught. ", e)
                         );
                     MMDebug.ConsoleWriteLineDbg(
-                        MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR,
+                        MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR,
                         ConsoleColor.Black,
                         String.Format("StatusCallbackFN session: {0} user data: {1} handle: {2} ", hSession, pUserData, window)
                         );
@@ -398,7 +398,7 @@ namespace MM.COMMON
                         window.LockPaintSessionStatus(msg);
                         window._watchDog.Enabled = true;
                     }
-                    MMDebug.ConsoleWriteLineDbg(MMDebug.DENUG_TRACE_PRINT_LEVEL_INFO, ConsoleColor.Black, msg);
+                    MMDebug.ConsoleWriteLineDbg(MMDebug.DEBUG_TRACE_PRINT_LEVEL_INFO, ConsoleColor.Black, msg);
                 }
                 // Warning status messages
                 else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_WARN) ==
@@ -409,7 +409,7 @@ namespace MM.COMMON
                     // Send to Console log
                     msg = string.Format("WARNING - Session 0x{0:X} Status 0x{1:X} - {2}", longSession, status, message);
 
-                    MMDebug.ConsoleWriteLineDbg(MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR, ConsoleColor.Black, msg);
+                    MMDebug.ConsoleWriteLineDbg(MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR, ConsoleColor.Black, msg);
                 }
                 // Error status messages
                 else if ((status & STATUS_MM_SERVER.MM_STATUS_MM_SRV_ERROR) ==
@@ -424,7 +424,7 @@ namespace MM.COMMON
                     // path nor the success path marshals back to the UI thread.
                     window.LockPaintSessionStatus(msg);
                     window._watchDog.Enabled = true;
-                    MMDebug.ConsoleWriteLineDbg(MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR, ConsoleColor.Black, msg);
+                    MMDebug.ConsoleWriteLineDbg(MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR, ConsoleColor.Black, msg);
                 }
             }
             catch(Exception e)
@@ -432,7 +432,7 @@ namespace MM.COMMON
                 // Any exception here, including a null window, is only logged, so it never escapes
                 // the thread-pool task.
                 MMDebug.ConsoleWriteLineDbg(
-                    MMDebug.DENUG_TRACE_PRINT_LEVEL_ERROR,
+                    MMDebug.DEBUG_TRACE_PRINT_LEVEL_ERROR,
                     ConsoleColor.Black,
                     "{0} StatusCallbackFNEx Exception caught.", e
                     );

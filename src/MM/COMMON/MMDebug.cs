@@ -15,8 +15,8 @@ namespace MM.COMMON
             LOG_INFO = 6,
         }
 
-        public const int DENUG_TRACE_PRINT_LEVEL_ERROR = (int)DBGSyslogLevel.LOG_ERR;
-        public const int DENUG_TRACE_PRINT_LEVEL_INFO = (int)DBGSyslogLevel.LOG_INFO;
+        public const int DEBUG_TRACE_PRINT_LEVEL_ERROR = (int)DBGSyslogLevel.LOG_ERR;
+        public const int DEBUG_TRACE_PRINT_LEVEL_INFO = (int)DBGSyslogLevel.LOG_INFO;
 
         private static bool _console = false;
         private static bool _file = false;
