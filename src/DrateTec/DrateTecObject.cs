@@ -135,11 +135,11 @@ namespace DrateTec
                 //wait for threaded session to timeout
                 if (mms._parms._online && mms._parms._sts == 0)
                 {
-                    int mc = 0;
+                    int waitedMs = 0;
                     // Waits in steps of 100 ms, so one session blocks about 3 seconds at most.
-                    while (mms._parms._url == null && mc < 3000)
+                    while (mms._parms._url == null && waitedMs < 3000)
                     {
-                        mc += 100; System.Threading.Thread.Sleep(100);
+                        waitedMs += 100; System.Threading.Thread.Sleep(100);
                     }
                 }
 

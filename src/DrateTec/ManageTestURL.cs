@@ -264,48 +264,48 @@ namespace DrateTec
         /// <param name="arguments"></param>
         private static void GetVideoParms(string arguments)
         {
-            var myDictionary = new Dictionary<string, string>();
+            var videoParms = new Dictionary<string, string>();
             // The message is split on single spaces. Empty tokens and tokens without '=' are
             // skipped by the length check.
             var keyValues    = arguments.Split(new string[] { " " }, StringSplitOptions.None);
 
             foreach (var keyValue in keyValues)
             {
-                var temp = keyValue.Split('=');
+                var pair = keyValue.Split('=');
                 // Only the text between the first and second '=' is kept as the value. A repeated
                 // key makes Add throw, and the caller's catch logs it.
-                if (temp.Length > 1) myDictionary.Add(temp[0], temp[1]);
+                if (pair.Length > 1) videoParms.Add(pair[0], pair[1]);
             }
 
             var i = 0;
             // Values.ElementAt(i) is paired with the i-th key, which relies on Keys and Values
             // enumerating in the same order. i must advance for every key, matched or not.
-            foreach (string key in myDictionary.Keys)
+            foreach (string key in videoParms.Keys)
             {
                 if (key == "duration")
                 {
                     // Values that fail to parse leave the earlier stored value unchanged.
-                    if (double.TryParse(myDictionary.Values.ElementAt(i), out double temp))
-                        _videoDuration = temp;
+                    if (double.TryParse(videoParms.Values.ElementAt(i), out double value))
+                        _videoDuration = value;
                 }
                 else if (key == "width")
                 {
-                    if (uint.TryParse(myDictionary.Values.ElementAt(i), out uint temp))
-                        _videoWidth = temp;
+                    if (uint.TryParse(videoParms.Values.ElementAt(i), out uint value))
+                        _videoWidth = value;
                 }
                 else if (key == "height")
                 {
-                    if (uint.TryParse(myDictionary.Values.ElementAt(i), out uint temp))
-                        _videoHeight = temp;
+                    if (uint.TryParse(videoParms.Values.ElementAt(i), out uint value))
+                        _videoHeight = value;
                 }
                 else if (key == "framerate")
                 {
-                    if (double.TryParse(myDictionary.Values.ElementAt(i), out double temp))
-                        _videoFPS = temp;
+                    if (double.TryParse(videoParms.Values.ElementAt(i), out double value))
+                        _videoFPS = value;
                 }
                 else if (key == "fourcc")
                 {
-                    _videoFourCC = myDictionary.Values.ElementAt(i);
+                    _videoFourCC = videoParms.Values.ElementAt(i);
                     // Two known numeric codes are replaced by readable names. Any other value is
                     // shown as received.
                     if (_videoFourCC == "1734701162") _videoFourCC = "MJPEG"; else if (_videoFourCC == "828601953") _videoFourCC = "AVC1";

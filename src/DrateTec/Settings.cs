@@ -30,7 +30,7 @@ namespace DrateTec
 		private System.Windows.Forms.CheckBox checkBoxAuthentication;
 		private System.Windows.Forms.TextBox textBoxClients;
 		private System.Windows.Forms.CheckBox checkBoxAdmin;
-		private System.Windows.Forms.GroupBox labelConnectedStatus;
+		private System.Windows.Forms.GroupBox groupBoxConnectedStatus;
 		private System.Windows.Forms.Button Encoderbutton;
 		private System.Windows.Forms.Button Applybutton;
 		private System.Windows.Forms.Label labelApplications;
@@ -129,8 +129,8 @@ namespace DrateTec
 			this.textBoxClients.Text = this._session._parms._connectedSessions;
 			this.textBoxClients.Update();
 			string str = this._session._parms._online ? "Online" : "Offline";
-			this.labelConnectedStatus.Text = "Connect Status: " + str;
-			this.labelConnectedStatus.Update();
+			this.groupBoxConnectedStatus.Text = "Connect Status: " + str;
+			this.groupBoxConnectedStatus.Update();
 			this.groupBoxSettings.Enabled = Global._adminMode;
 			// Authentication can be toggled only when a username and password have been set.
 			if(this.groupBoxSettings.Enabled)
@@ -335,12 +335,12 @@ namespace DrateTec
 			this.urlTextBox = new System.Windows.Forms.TextBox();
 			this.label3 = new System.Windows.Forms.Label();
 			this.checkBoxAdmin = new System.Windows.Forms.CheckBox();
-			this.labelConnectedStatus = new System.Windows.Forms.GroupBox();
+			this.groupBoxConnectedStatus = new System.Windows.Forms.GroupBox();
 			this.TestURLbutton = new System.Windows.Forms.Button();
 			this.Applybutton = new System.Windows.Forms.Button();
 			this.pictureBox_logo = new System.Windows.Forms.PictureBox();
 			this.groupBoxSettings.SuspendLayout();
-			this.labelConnectedStatus.SuspendLayout();
+			this.groupBoxConnectedStatus.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBox_logo)).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -521,18 +521,18 @@ namespace DrateTec
 			this.checkBoxAdmin.UseVisualStyleBackColor = true;
 			this.checkBoxAdmin.CheckedChanged += new System.EventHandler(this.checkBoxAdmin_CheckedChanged);
 			// 
-			// labelConnectedStatus
+			// groupBoxConnectedStatus
 			// 
-			this.labelConnectedStatus.Controls.Add(this.TestURLbutton);
-			this.labelConnectedStatus.Controls.Add(this.label3);
-			this.labelConnectedStatus.Controls.Add(this.labelConnectedClients);
-			this.labelConnectedStatus.Controls.Add(this.urlTextBox);
-			this.labelConnectedStatus.Location = new System.Drawing.Point(12, 261);
-			this.labelConnectedStatus.Name = "labelConnectedStatus";
-			this.labelConnectedStatus.Size = new System.Drawing.Size(405, 193);
-			this.labelConnectedStatus.TabIndex = 2;
-			this.labelConnectedStatus.TabStop = false;
-			this.labelConnectedStatus.Text = "Status";
+			this.groupBoxConnectedStatus.Controls.Add(this.TestURLbutton);
+			this.groupBoxConnectedStatus.Controls.Add(this.label3);
+			this.groupBoxConnectedStatus.Controls.Add(this.labelConnectedClients);
+			this.groupBoxConnectedStatus.Controls.Add(this.urlTextBox);
+			this.groupBoxConnectedStatus.Location = new System.Drawing.Point(12, 261);
+			this.groupBoxConnectedStatus.Name = "groupBoxConnectedStatus";
+			this.groupBoxConnectedStatus.Size = new System.Drawing.Size(405, 193);
+			this.groupBoxConnectedStatus.TabIndex = 2;
+			this.groupBoxConnectedStatus.TabStop = false;
+			this.groupBoxConnectedStatus.Text = "Status";
 			// 
 			// TestURLbutton
 			// 
@@ -573,7 +573,7 @@ namespace DrateTec
 			this.Controls.Add(this.checkBoxAdmin);
 			this.Controls.Add(this.groupBoxSettings);
 			this.Controls.Add(this.okButton);
-			this.Controls.Add(this.labelConnectedStatus);
+			this.Controls.Add(this.groupBoxConnectedStatus);
 			this.Font = new System.Drawing.Font("Segoe UI", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -587,8 +587,8 @@ namespace DrateTec
 			this.Text = "DrateTec";
 			this.groupBoxSettings.ResumeLayout(false);
 			this.groupBoxSettings.PerformLayout();
-			this.labelConnectedStatus.ResumeLayout(false);
-			this.labelConnectedStatus.PerformLayout();
+			this.groupBoxConnectedStatus.ResumeLayout(false);
+			this.groupBoxConnectedStatus.PerformLayout();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBox_logo)).EndInit();
 			this.ResumeLayout(false);
 			this.PerformLayout();
